@@ -334,7 +334,7 @@ namespace ConsoleCensusizer
 
             // OutputFileName is evaluated here, so the file name carries the date at the moment of
             // writing. WriteToFile appends if that file already exists.
-            WriteToFile(OutputStringList.ToArray(), ConfigurationFile.OutputFileDirectory + "\\" + ConfigurationFile.OutputFileName);
+            WriteToFile(OutputStringList.ToArray(), Path.Combine(ConfigurationFile.OutputFileDirectory, ConfigurationFile.OutputFileName));
 
             // end
 
@@ -605,7 +605,7 @@ namespace ConsoleCensusizer
 
             // One line per kept record, in dictionary order, written to the date-stamped result
             // file in the output directory.
-            WriteToFile(OutputStringList.ToArray(), ConfigurationFile.OutputFileDirectory + "\\" + ConfigurationFile.OutputFileName);
+            WriteToFile(OutputStringList.ToArray(), Path.Combine(ConfigurationFile.OutputFileDirectory, ConfigurationFile.OutputFileName));
 
             // end
 
@@ -719,7 +719,9 @@ namespace ConsoleCensusizer
 
             // create a temp file
             var filePath = $"{ConfigurationFile.TempFileDirectory}PreppedFile{batchNum}.csv";
-            // WriteToFile appends when a file of this name is already in the temp folder.
+            // A file of this name left by an earlier run is removed, so the batch holds only this
+            // run's addresses.
+            File.Delete(filePath);
             WriteToFile(lines.ToArray(), filePath);
 
 

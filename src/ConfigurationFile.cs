@@ -88,19 +88,19 @@ namespace ConsoleCensusizer
         /// A directory that is unlikely to already exist; the directory is created within the Output File Directory;
         /// see ConfigurationFile.OutputFileDirectory property
         /// </summary>
-        public static string TempFileDirectory { get { return OutputFileDirectory + "\\TempFiles\\"; } } 
+        public static string TempFileDirectory { get { return Path.Combine(OutputFileDirectory, "TempFiles") + Path.DirectorySeparatorChar; } } 
 
 
         /// <summary>
         /// A place to store the Error File; existing files are appended to by design (e.g. an already existing error file is not overwritten)
         /// </summary>
-        public static string ErrorFileUri { get { return OutputFileDirectory + "\\Errors.txt"; } }
+        public static string ErrorFileUri { get { return Path.Combine(OutputFileDirectory, "Errors.txt"); } }
 
         /// <summary>
         /// Error summary file; prints a summary of myriad "behind the scenes" errors from the different Geocoding process (data input format, invalid addresses, unmatched addresses,
         /// completion time, etc.)
         /// </summary>
-        public static string ErrorSummaryFileUri { get { return OutputFileDirectory + "\\ErrorsSummary.txt"; } }
+        public static string ErrorSummaryFileUri { get { return Path.Combine(OutputFileDirectory, "ErrorsSummary.txt"); } }
 
         /// <summary>
         /// The number of records that will be sent to the API per HTTP Post
@@ -160,10 +160,10 @@ namespace ConsoleCensusizer
             // The folder name is the current date and time to the second. The property initializer
             // calls this once when the class is first used, so every later run in the same process
             // shares that folder unless it is overridden.
-            string dirId = DateTime.Now.ToString("MMM-dd-yyyy HH-mm-ss") + "\\";
+            string dirId = DateTime.Now.ToString("MMM-dd-yyyy HH-mm-ss") + Path.DirectorySeparatorChar;
             // Path.GetTempPath ends with a separator, so the result is the user's temp folder, a
-            // fixed subfolder and the timestamp folder, ending in a backslash.
-            return Path.GetTempPath() + $"TorreRix\\" + dirId;
+            // fixed subfolder and the timestamp folder, ending in the platform's separator.
+            return Path.GetTempPath() + "TorreRix" + Path.DirectorySeparatorChar + dirId;
         }
 
         /// <summary>
@@ -176,6 +176,9 @@ namespace ConsoleCensusizer
         /// </summary>
         public static void ReadXmlFileFormat()
         {
+            // Each run starts from empty dictionaries, so a second run does not add the keys again.
+            FileFormatIn.Clear();
+            FileFormatOut.Clear();
             // Parses the input file format; write it into a dictionary object for use in later methods
             var inputXmlDocument = new XmlDocument();
             // A relative path resolves against the current working directory.
@@ -195,7 +198,7 @@ namespace ConsoleCensusizer
                 fileFormatElement.ErrorMessage = node["errorMessage"].InnerText.Trim();
                 fileFormatElement.ErrorCode = node["errorCode"].InnerText.Trim();
                 // Keyed by the trimmed field_name, the same text as Name. Dictionary.Add throws
-                // ArgumentException if a key is already present.
+                // ArgumentException if a file names a field twice.
                 FileFormatIn.Add(node["field_name"].InnerText.Trim(), fileFormatElement);
             }
 

@@ -52,6 +52,11 @@ namespace ConsoleCensusizer
             messageLogRef.Text = valueString;
 
             TextBox inputPath = this.FindControl<TextBox>("InputFilePath");
+            // The run writes into the folder in the box, and Program.Main's finally reads the
+            // temp-file choice.
+            ConfigurationFile.OverrideOutputDirOption(this.FindControl<TextBox>("OutputDirectoryPath").Text);
+            ConfigurationFile.OverrideTempFileDelete(this.FindControl<RadioButton>("TempFileYes").IsChecked == true);
+            ToggleStartProcessButton(false);
             ProgressBar progressRef = this.FindControl<ProgressBar>("ProgressBatchFile");
 
             // Set before the callbacks are handed over, because UpdateProgressBar writes through
@@ -73,6 +78,8 @@ namespace ConsoleCensusizer
             if (value is >= 0 and <= 100)
             {
                 progressBar.Value = value;
+                // A run ends by reporting 100, which unlocks the Start button again.
+                if (value == 100) ToggleStartProcessButton(true);
             }
             else throw new ArgumentOutOfRangeException();
         }
@@ -185,7 +192,7 @@ namespace ConsoleCensusizer
         private async void CopyOutputDirToClipboard(object sender, RoutedEventArgs e)
         {
             string directoryString = this.FindControl<TextBox>("OutputDirectoryPath").Text;
-            await Application.Current.Clipboard.SetTextAsync(directoryString);
+            await Clipboard.SetTextAsync(directoryString);
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Wraps one shared HttpClient that talks to the census geocoding service. InitializeHttpClient
- * sets the base address, the accepted media type and the timeout, and both senders build their
+ * sets the base address (CENSUS_GEOCODER_URL when that variable is set), the accepted media type and the timeout, and both senders build their
  * requests relative to that base. SendOneLineRequest issues a GET for a single address, and
  * SendBatchFile posts a whole address file as multipart form data. Both return the response body,
  * or print the status code and return an empty string when the status is not a success.
@@ -25,7 +25,7 @@ namespace ConsoleCensusizer
 
         public static void InitializeHttpClient()
         {
-            client.BaseAddress = new Uri("https://geocoding.geo.census.gov/");
+            client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("CENSUS_GEOCODER_URL") ?? "https://geocoding.geo.census.gov/");
             client.DefaultRequestHeaders.Accept.Clear();
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("text/plain"));
             // Three minutes; a request still pending after that is cancelled and its await throws.

@@ -23,6 +23,13 @@ namespace ConsoleCensusizer
 
         public static void Main(string[] args)
         {
+            // The console flow has its own crash log, temp-file cleanup and closing prompt.
+            if (args.Length > 0 && args[0] == "--console")
+            {
+                UserInputScreen.Main_CONSOLE();
+                return;
+            }
+
             try
             {
                 // This must come before the UI starts, so the client is configured before any
@@ -35,7 +42,7 @@ namespace ConsoleCensusizer
             {
                 // The folder is created by the first crash, and later logs go into the same
                 // folder.
-                string tempFolderPath = Path.GetTempPath().ToString() + @"TorreRix\";
+                string tempFolderPath = Path.GetTempPath().ToString() + "TorreRix" + Path.DirectorySeparatorChar;
                 DirectoryInfo tempDirectoryInfo = new DirectoryInfo(tempFolderPath);
                 if (!tempDirectoryInfo.Exists)
                 {

@@ -58,7 +58,7 @@ namespace ConsoleCensusizer
                 // Same crash-log steps as Program.Main: the folder is created on first use, and
                 // the timestamped name keeps logs apart unless two crashes fall in the same
                 // second.
-                string tempFolderPath = Path.GetTempPath().ToString() + @"TorreRix\";
+                string tempFolderPath = Path.GetTempPath().ToString() + "TorreRix" + Path.DirectorySeparatorChar;
                 DirectoryInfo tempDirectoryInfo = new DirectoryInfo(tempFolderPath);
                 if (!tempDirectoryInfo.Exists)
                 {
@@ -164,10 +164,16 @@ namespace ConsoleCensusizer
             // The four prompts run in this order, and each stores its answer in ConfigurationFile
             // before the next begins.
             Console.WriteLine("Begin batch file processing.\n");
-            InputFilePathCollection();
+            string inputFilePath = InputFilePathCollection();
             OutputDirectorySelection();
             BenchmarkVintageSelector();
             TempFileHandling();
+
+            // BatchFileStart cannot be awaited; a run ends by reporting 100 percent after its files
+            // are written, so this returns only then.
+            using var runFinished = new System.Threading.ManualResetEventSlim();
+            new BatchFile().BatchFileStart(inputFilePath, percent => { if (percent == 100) runFinished.Set(); }, Console.WriteLine);
+            runFinished.Wait();
         }
 
         private static bool ValidateInput(string input, Dictionary<string, string> validValues)
