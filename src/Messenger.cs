@@ -1,7 +1,8 @@
 /*
  * Wraps one shared HttpClient that talks to the census geocoding service. InitializeHttpClient
- * sets the base address (CENSUS_GEOCODER_URL when that variable is set), the accepted media type and the timeout, and both senders build their
- * requests relative to that base. SendOneLineRequest issues a GET for a single address, and
+ * sets the base address (CENSUS_GEOCODER_URL when that variable is set), the accepted media type
+ * and the timeout, and both senders build their requests relative to that base.
+ * SendOneLineRequest issues a GET for a single address, and
  * SendBatchFile posts a whole address file as multipart form data. Both return the response body,
  * or print the status code and return an empty string when the status is not a success.
  * InitializeHttpClient has to run once before either sender is used.

@@ -1,5 +1,6 @@
 /*
- * Starts the desktop app. Main first sets up the shared HTTP client, then runs the Avalonia
+ * Starts the desktop app, or the console flow of UserInputScreen when the first argument is
+ * --console. Main first sets up the shared HTTP client, then runs the Avalonia
  * desktop lifetime until the window closes. Any exception that escapes is written to a timestamped
  * crash log in a folder under the system temp path and then rethrown. In every case, the
  * configured temp directory is removed when deletion is enabled, and the console then waits for

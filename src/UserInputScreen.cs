@@ -3,7 +3,8 @@
  * HTTP client and repeats MenuNavigation until a valid choice has run. The batch choice walks
  * through four prompts in a fixed order: input file, output folder, benchmark and vintage, then
  * temp-file cleanup. Each prompt loops until its answer passes and then stores the result through
- * ConfigurationFile's override methods. Crashes are written to a timestamped log under the system
+ * ConfigurationFile's override methods; then the file is geocoded with those settings.
+ * Crashes are written to a timestamped log under the system
  * temp path and rethrown, and the finally block removes the temp directory when DeleteTempFile is
  * set.
  */
@@ -171,7 +172,7 @@ namespace ConsoleCensusizer
 
             // BatchFileStart cannot be awaited; a run ends by reporting 100 percent after its files
             // are written, so this returns only then.
-            using var runFinished = new System.Threading.ManualResetEventSlim();
+            var runFinished = new System.Threading.ManualResetEventSlim();
             new BatchFile().BatchFileStart(inputFilePath, percent => { if (percent == 100) runFinished.Set(); }, Console.WriteLine);
             runFinished.Wait();
         }

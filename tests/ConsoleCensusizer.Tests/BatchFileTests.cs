@@ -7,6 +7,16 @@ namespace ConsoleCensusizer.Tests
 {
     public class BatchFileTests
     {
+        /// <summary>Geocoder.InputFile's rows: matched ones get their block ids, the rest blanks.</summary>
+        private static readonly (string, string, string)[] ExpectedResults =
+        {
+            ("1", "DEMOGRAPHIC-A", "245100401001008"),
+            ("2", "DEMOGRAPHIC-B", "240430005002014"),
+            ("3", "DEMOGRAPHIC-C", ""),
+            ("4", "DEMOGRAPHIC-D", ""),
+            ("5", "DEMOGRAPHIC-E", "100030002001012"),
+        };
+
         [Fact]
         public async Task BatchRunWritesErrorsSummaryAndResultsIntoTheOutputFolder()
         {
@@ -33,14 +43,7 @@ namespace ConsoleCensusizer.Tests
             Assert.Contains("Number of errors of error code 1: 0", summary);
             Assert.Contains("The number of addresses not located in the API's database:  1", summary);
             Assert.Contains("The number of addresses not located in MARYLAND:  1", summary);
-            Assert.Equal(new[]
-            {
-                ("1", "DEMOGRAPHIC-A", "245100401001008"),
-                ("2", "DEMOGRAPHIC-B", "240430005002014"),
-                ("3", "DEMOGRAPHIC-C", ""),
-                ("4", "DEMOGRAPHIC-D", ""),
-                ("5", "DEMOGRAPHIC-E", "100030002001012"),
-            }, Geocoder.Results(folder));
+            Assert.Equal(ExpectedResults, Geocoder.Results(folder));
             Assert.Equal(4, File.ReadAllLines(Path.Combine(folder, "TempFiles", "PreppedFile1.csv")).Length);
         }
 
@@ -55,14 +58,7 @@ namespace ConsoleCensusizer.Tests
             var (progress, _) = await Geocoder.Run((bar, log) => new BatchFile().BatchFileStartFallback(input, bar, log));
 
             Assert.Equal(new double[] { 20, 40, 60, 80, 100, 100 }, progress);
-            Assert.Equal(new[]
-            {
-                ("1", "DEMOGRAPHIC-A", "245100401001008"),
-                ("2", "DEMOGRAPHIC-B", "240430005002014"),
-                ("3", "DEMOGRAPHIC-C", ""),
-                ("4", "DEMOGRAPHIC-D", ""),
-                ("5", "DEMOGRAPHIC-E", "100030002001012"),
-            }, Geocoder.Results(folder));
+            Assert.Equal(ExpectedResults, Geocoder.Results(folder));
             string[] errors = File.ReadAllLines(Path.Combine(folder, "Errors.txt"));
             Assert.Contains("3,6,Address not located in US Census Bureau API, OR there were multiple matching addresses.", errors);
             Assert.Contains("4,6,Address not located in US Census Bureau API, OR there were multiple matching addresses.", errors);

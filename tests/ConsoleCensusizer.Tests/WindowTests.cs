@@ -59,6 +59,27 @@ namespace ConsoleCensusizer.Tests
         }
 
         [Fact]
+        public async Task DefaultRadioLocksTheBoxAndPutsTheDefaultBackAndCopyPutsTheBoxOnTheClipboard()
+        {
+            var window = await StartWindow();
+
+            var (enabled, box, copied) = await OnWindow(async () =>
+            {
+                var output = window.FindControl<TextBox>("OutputDirectoryPath");
+                Click(window.FindControl<RadioButton>("ManuallyEnterRadioButton"));
+                output.Text = "/somewhere/else";
+                Click(window.FindControl<RadioButton>("UseDefaultRadioButton"));
+                Click(window.FindControl<Button>("CopyOutputDirectory"));
+                return (output.IsEnabled, output.Text, await window.Clipboard.GetTextAsync());
+            }).Unwrap();
+
+            Assert.False(enabled);
+            Assert.Equal(ConfigurationFile.OutputFileDirectory, box);
+            Assert.StartsWith(Path.Combine(Path.GetTempPath(), "TorreRix"), box);
+            Assert.Equal(box, copied);
+        }
+
+        [Fact]
         public async Task StartWritesIntoTheTypedFolderKeepsTempFilesAndLocksTheButtonDuringTheRun()
         {
             Geocoder.Ready();
