@@ -5,6 +5,7 @@ using Xunit;
 
 namespace ConsoleCensusizer.Tests
 {
+    [Collection("Geocoder")]
     public class BatchFileTests
     {
         /// <summary>Geocoder.InputFile's rows: matched ones get their block ids, the rest blanks.</summary>

@@ -13,10 +13,21 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace ConsoleCensusizer.Tests
 {
+    /// <summary>
+    /// Every test class is in this collection, so they run one after another (ConfigurationFile and
+    /// Messenger hold static state) and the stand-in is stopped once they have all run.
+    /// </summary>
+    [CollectionDefinition("Geocoder")]
+    public class GeocoderCollection : ICollectionFixture<GeocoderCollection.Stopper>
+    {
+        public class Stopper : IDisposable
+        {
+            public void Dispose() => Geocoder.Stop();
+        }
+    }
+
     public static class Geocoder
     {
         /// <summary>What the stand-in printed, such as "addressbatch: benchmark=4 vintage=4 lines=3".</summary>
@@ -25,6 +36,8 @@ namespace ConsoleCensusizer.Tests
         public static string Url => url.Value;
 
         private static readonly Lazy<string> url = new Lazy<string>(Start);
+
+        private static Process stub;
 
         /// <summary>Starts the stand-in and Messenger's client; the client may be set up only once.</summary>
         public static void Ready() => _ = url.Value;
@@ -38,13 +51,13 @@ namespace ConsoleCensusizer.Tests
 
             string root = AppContext.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "stubs"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            string stub = Directory.GetFiles(Path.Combine(root, "stubs", "CensusGeocoder", "bin"), "CensusGeocoder.dll", SearchOption.AllDirectories).First();
+            string stubDll = Directory.GetFiles(Path.Combine(root, "stubs", "CensusGeocoder", "bin"), "CensusGeocoder.dll", SearchOption.AllDirectories).First();
 
-            var process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{stub}\" --urls http://127.0.0.1:{port}") { RedirectStandardOutput = true, UseShellExecute = false } };
+            var process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{stubDll}\" --urls http://127.0.0.1:{port}") { RedirectStandardOutput = true, UseShellExecute = false } };
             process.OutputDataReceived += (_, e) => { if (e.Data != null) StubOutput.Enqueue(e.Data); };
             process.Start();
             process.BeginOutputReadLine();
-            AppDomain.CurrentDomain.ProcessExit += (_, _) => process.Kill();
+            stub = process;
 
             var deadline = DateTime.Now.AddSeconds(30);
             while (!StubOutput.Any(line => line.Contains("Now listening")))
@@ -58,6 +71,8 @@ namespace ConsoleCensusizer.Tests
             Messenger.InitializeHttpClient();
             return address;
         }
+
+        public static void Stop() => stub?.Kill();
 
         /// <summary>One 293-character row: Id 6, demographic string 200, street 50, city 30, state 2, zip 5.</summary>
         public static string Row(string id, string demographic, string street, string city, string state, string zip)

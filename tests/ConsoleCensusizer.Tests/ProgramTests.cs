@@ -7,6 +7,7 @@ using Xunit;
 namespace ConsoleCensusizer.Tests
 {
     /// <summary>The built program, started as its users start it.</summary>
+    [Collection("Geocoder")]
     public class ProgramTests
     {
         private static (string shown, int exitCode) RunProgram(string arguments, string typed)

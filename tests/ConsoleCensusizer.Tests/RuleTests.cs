@@ -4,6 +4,7 @@ using Xunit;
 
 namespace ConsoleCensusizer.Tests
 {
+    [Collection("Geocoder")]
     public class StudentAddressTests
     {
         public StudentAddressTests() => ConfigurationFile.ReadXmlFileFormat();
@@ -52,6 +53,7 @@ namespace ConsoleCensusizer.Tests
         }
     }
 
+    [Collection("Geocoder")]
     public class GeocodingResultTests
     {
         [Fact]

@@ -7,12 +7,14 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Xunit;
 
 namespace ConsoleCensusizer.Tests
 {
+    [Collection("Geocoder")]
     public class WindowTests
     {
         /// <summary>
@@ -70,7 +72,7 @@ namespace ConsoleCensusizer.Tests
                 output.Text = "/somewhere/else";
                 Click(window.FindControl<RadioButton>("UseDefaultRadioButton"));
                 Click(window.FindControl<Button>("CopyOutputDirectory"));
-                return (output.IsEnabled, output.Text, await window.Clipboard.GetTextAsync());
+                return (output.IsEnabled, output.Text, await window.Clipboard.TryGetTextAsync());
             }).Unwrap();
 
             Assert.False(enabled);
