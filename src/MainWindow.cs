@@ -134,9 +134,9 @@ namespace ConsoleCensusizer
 
             await fileStringTask;
 
-            // Result is null when the dialog is cancelled; with AllowMultiple false, only the
+            // Result is empty when the dialog is cancelled; with AllowMultiple false, only the
             // first path is used.
-            if (fileStringTask.IsCompletedSuccessfully && fileStringTask.Result != null)
+            if (fileStringTask.IsCompletedSuccessfully && fileStringTask.Result?.Length > 0)
             {
                 this.FindControl<TextBox>("InputFilePath").Text = fileStringTask.Result[0];
             }
