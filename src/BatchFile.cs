@@ -322,8 +322,9 @@ namespace ConsoleCensusizer
 
                         case "GeoId":
                             var geoIdFieldLength = int.Parse(inputFormatStructure.FieldLength);
-                            // Pad the GeoId string to the configured length
-                            outputString = outputString + currentStudentRecord.geocodingResult.GetGeographicId15.PadRight(geoIdFieldLength);
+                            // Pad the GeoId string to the configured length; a record whose response
+                            // could not be parsed has no result and gets blanks
+                            outputString = outputString + (currentStudentRecord.geocodingResult?.GetGeographicId15 ?? string.Empty).PadRight(geoIdFieldLength);
                             break;
                     }
                 }

@@ -46,9 +46,9 @@ namespace ConsoleCensusizer
                 capturedJsonObjects[enumeratedCounter++] = addressMatches_jsonObject;
             var location = capturedJsonObjects[0]; //first entry
             var geoCensusBlockLocationData = location.GetProperty("geographies");
-            // "Census Blocks" is read as a single object here, not an array, so its GEOID, STATE,
-            // COUNTY, TRACT, BLKGRP and BLOCK fields are taken directly from it.
-            var censusBlockInfo = geoCensusBlockLocationData.GetProperty("Census Blocks");
+            // "Census Blocks" is an array of objects; the GEOID, STATE, COUNTY, TRACT, BLKGRP and
+            // BLOCK fields are taken from its first entry.
+            var censusBlockInfo = geoCensusBlockLocationData.GetProperty("Census Blocks")[0];
             GeographicId = censusBlockInfo.GetProperty("GEOID").GetString();
             State = censusBlockInfo.GetProperty("STATE").GetString();
             County = censusBlockInfo.GetProperty("COUNTY").GetString();

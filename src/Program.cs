@@ -22,6 +22,7 @@ namespace ConsoleCensusizer
         public static void Main_original(string[] args) => BuildAvaloniaApp()
             .StartWithClassicDesktopLifetime(args);
 
+        [STAThread]
         public static void Main(string[] args)
         {
             // The console flow has its own crash log, temp-file cleanup and closing prompt.
@@ -62,7 +63,7 @@ namespace ConsoleCensusizer
                     e.ToString(), stackTrace, exceptionMessage, innerException);
                 File.WriteAllText(logFilePath, logFileMessage);
                 Console.WriteLine("Crashed!  Message written to logfile.");
-                throw e;
+                throw;
             }
 
             finally

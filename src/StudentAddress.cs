@@ -20,7 +20,7 @@ namespace ConsoleCensusizer
         /// Each check is a regex, a message and a numeric code; when the regex finds no match, the
         /// message and code are copied into an ErrorRecord.
         /// </summary>
-        private static Regex validateId = new Regex(@"\d{1,6}");
+        private static Regex validateId = new Regex(@"^\d{1,6}$");
         static string validateIdFailed = "ID is not in a valid format.  Expected format:  Between 1 and 6 digits.";
         static int validateIdFailedCode = 1;
 
@@ -96,6 +96,10 @@ namespace ConsoleCensusizer
         {
             // Initialize class members.
             StudentAddressValid = true;
+            // A row too short for the Id or the demographic string leaves them empty, not null, as
+            // they key the record and fill the result row.
+            Id = string.Empty;
+            StandardDemographicString = string.Empty;
             // The expected row length is the sum of every configured field length; for example,
             // fields of 6, 200, 50, 30, 2 and 5 characters give 293.
             int currentRowLength = 0;
@@ -127,8 +131,8 @@ namespace ConsoleCensusizer
                     }
                 }
 
-                // If the Id was never parsed it is null and formats as empty text, so the label
-                // becomes Row # with no number.
+                // If the Id was never parsed it is empty, so the label becomes Row # with no
+                // number.
                 ErrorRecord rowMalformedError = new ErrorRecord(string.Format("Row # {0}", this.Id), 
                     MalformedRowErrorMessage, RowLengthErrorCode);
                 errorRecordList.Add(rowMalformedError);

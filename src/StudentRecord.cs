@@ -69,7 +69,7 @@ namespace ConsoleCensusizer
             MaxInstanceId++;
         }
 
-        public Tuple<int, StudentRecord> GetDictionaryEntry() { return new Tuple<int, StudentRecord>(1, this); }
+        public Tuple<int, StudentRecord> GetDictionaryEntry() { return new Tuple<int, StudentRecord>(RowNumber, this); }
 
         public override string ToString()
         {

@@ -77,7 +77,7 @@ namespace ConsoleCensusizer
                     e.ToString(), stackTrace, exceptionMessage, innerException);
                 File.WriteAllText(logFilePath, logFileMessage);
                 Console.WriteLine("Crashed!  Message written to logfile.");
-                throw e;
+                throw;
             }
 
             finally
@@ -162,8 +162,8 @@ namespace ConsoleCensusizer
 
         private static void batchFileAddressLookup()
         {
-            // The four prompts run in this order, and each stores its answer in ConfigurationFile
-            // before the next begins.
+            // The four prompts run in this order; the input path is returned, and each of the others
+            // stores its answer in ConfigurationFile before the next begins.
             Console.WriteLine("Begin batch file processing.\n");
             string inputFilePath = InputFilePathCollection();
             OutputDirectorySelection();
@@ -257,13 +257,14 @@ namespace ConsoleCensusizer
                     outputDirectory = new DirectoryInfo(outputDirectoryOverride);
                 }
 
-                // A missing folder is created, and Refresh reloads the cached attributes so the
-                // check below sees the new folder rather than the state read before Create.
-                if (!outputDirectory.Exists)
+                // A missing folder is created (a file of that name is not missing), and Refresh
+                // reloads the cached attributes so the check below sees the new folder rather than
+                // the state read before Create.
+                if (!outputDirectory.Exists && !File.Exists(outputDirectory.FullName))
                 {
                     outputDirectory.Create();
                     outputDirectory.Refresh();
-                    if (outputDirectory.Attributes == FileAttributes.Directory)
+                    if (outputDirectory.Attributes.HasFlag(FileAttributes.Directory))
                     {
                         overrideSuccessful = true;     
                     } else
@@ -274,7 +275,7 @@ namespace ConsoleCensusizer
                             " does not already exist, this program will attempt to create it with read/write access.  Please try again.");
                     }
 
-                 } else if (outputDirectory.Attributes == FileAttributes.Directory)
+                 } else if (outputDirectory.Attributes.HasFlag(FileAttributes.Directory))
                  {
                         Console.WriteLine("\nProvided path exists and is a directory.  Proceed.");
                         overrideSuccessful = true;

@@ -40,12 +40,16 @@ app.MapPost("/geocoder/geographies/addressbatch", async (HttpRequest request) =>
     return Results.Text(response.ToString(), "text/plain");
 });
 
-// One address as "street, city, state, zip"; JSON with an empty addressMatches when none matches.
+// One address as "street, city, state, zip"; JSON with an empty addressMatches when none matches,
+// and 400 with an error when the address has no street.
 app.MapGet("/geocoder/geographies/onelineaddress", (string address, string benchmark, string vintage) =>
 {
     Console.WriteLine($"onelineaddress: benchmark={benchmark} vintage={vintage}");
+    var parts = SplitAddress(address.Split(','));
+    if (parts[0].Length == 0)
+        return Results.Json(new { errors = new[] { "Address cannot be empty" }, status = "400" }, statusCode: 400);
     var matches = new List<object>();
-    if (reference.TryGetValue(Key(SplitAddress(address.Split(','))), out var row))
+    if (reference.TryGetValue(Key(parts), out var row))
     {
         matches.Add(new Dictionary<string, object>
         {

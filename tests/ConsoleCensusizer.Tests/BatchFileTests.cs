@@ -52,17 +52,21 @@ namespace ConsoleCensusizer.Tests
         public async Task FallbackWritesTheResultsFromOneLineLookups()
         {
             string input = Geocoder.InputFile();
+            // The geocoder refuses an address with no street, and a blank row holds no field at all.
+            File.AppendAllLines(input, new[] { Geocoder.Row("6", "DEMOGRAPHIC-G", "", "Baltimore", "MD", "21201"), "" });
             string folder = Geocoder.NewFolder();
             ConfigurationFile.OverrideOutputDirOption(folder);
             ConfigurationFile.ReadXmlFileFormat();
 
-            var (progress, _) = await Geocoder.Run((bar, log) => new BatchFile().BatchFileStartFallback(input, bar, log));
+            var (progress, messages) = await Geocoder.Run((bar, log) => new BatchFile().BatchFileStartFallback(input, bar, log));
 
-            Assert.Equal(new double[] { 20, 40, 60, 80, 100, 100 }, progress);
-            Assert.Equal(ExpectedResults, Geocoder.Results(folder));
+            Assert.Equal(Enumerable.Range(1, 7).Select(n => 100.0 * n / 7).Append(100), progress);
+            Assert.Equal(ExpectedResults.Append(("6", "DEMOGRAPHIC-G", "")).Append(("", "", "")), Geocoder.Results(folder));
+            Assert.Contains("Failed to parse record due to a JsonException (invalid response) #: 6", messages);
             string[] errors = File.ReadAllLines(Path.Combine(folder, "Errors.txt"));
             Assert.Contains("3,6,Address not located in US Census Bureau API, OR there were multiple matching addresses.", errors);
             Assert.Contains("4,6,Address not located in US Census Bureau API, OR there were multiple matching addresses.", errors);
+            Assert.Contains(",9,This row of data does not have the correct length.", errors);
             Assert.StartsWith("2,10,Duplicate ID error on ROW NUMBER ", errors.Last());
             Assert.Contains("Records successfully converted:  3", File.ReadAllText(Path.Combine(folder, "ErrorsSummary.txt")));
         }

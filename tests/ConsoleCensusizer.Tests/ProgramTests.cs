@@ -52,6 +52,22 @@ namespace ConsoleCensusizer.Tests
         }
 
         [Fact]
+        public void ConsoleAsksAgainForAFileAsOutputFolderTakesAnExistingHiddenOneAndRemovesTheTempFiles()
+        {
+            string input = Geocoder.InputFile();
+            string folder = Path.Combine(Geocoder.NewFolder(), ".hidden out");
+            Directory.CreateDirectory(folder);
+
+            var (shown, exitCode) = RunProgram("--console", $"1\n{input}\n{input}\n{folder}\n\n\nY\n\n");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Provided path is NOT a directory.  Please try again.", shown);
+            Assert.Contains("Provided path exists and is a directory.  Proceed.", shown);
+            Assert.Equal(5, Geocoder.Results(folder).Count);
+            Assert.False(Directory.Exists(Path.Combine(folder, "TempFiles")));
+        }
+
+        [Fact]
         public void WindowThatCannotOpenLeavesACrashLogInTheTorreRixFolder()
         {
             string logs = Path.Combine(Path.GetTempPath(), "TorreRix");
