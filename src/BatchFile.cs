@@ -122,7 +122,7 @@ namespace ConsoleCensusizer
             AppendToMessageBox($"Starting to convert {StudentRecords.Values.Count} rows from the input file.");
 
             // Process each record one at a time
-            double bob = 0.0;
+            double percentComplete = 0.0;
             // Unlike the batch path, every record is sent here, including those whose address
             // failed validation. Requests run strictly one after another because each is awaited
             // before the next starts.
@@ -152,8 +152,8 @@ namespace ConsoleCensusizer
                 recordsProcessedSoFar++;
                 // Percent done after each record, computed in double because 100.0 comes first.
                 // For example, 3 of 4 records gives 75.0, and the last record gives exactly 100.0.
-                bob = 100.0 * recordsProcessedSoFar / StudentRecords.Values.Count;
-                UpdateProgressBarAction(bob);
+                percentComplete = 100.0 * recordsProcessedSoFar / StudentRecords.Values.Count;
+                UpdateProgressBarAction(percentComplete);
 
                 // Reports every hundredth record, so a run of 250 records shows messages at 100
                 // and 200 only.
@@ -197,12 +197,12 @@ namespace ConsoleCensusizer
 
 
             // make sure the directory exists first
-            var tempFileDir_ = new DirectoryInfo(ConfigurationFile.TempFileDirectory);
+            var tempFileDir = new DirectoryInfo(ConfigurationFile.TempFileDirectory);
             // Creating the TempFiles subfolder also creates the output directory above it, where
             // the error files and the result file are written.
-            if (!tempFileDir_.Exists)
+            if (!tempFileDir.Exists)
             {
-                tempFileDir_.Create();
+                tempFileDir.Create();
             }
 
             // write the error file at the end
@@ -449,10 +449,9 @@ namespace ConsoleCensusizer
             foreach (GeocodingResult geocodingResult in GeocodingResult.ConvertBatchTo(RemoveEscapeCharacters(rawHttpResponse)))
             {
                 // Set the student record's GeocodingResult based off of the geocodingResult's RecordId property value
-                var handicappedByPoorAPIDesign = geocodingResult.GetRecordId;
                 // Each result is matched to its record through GetRecordId. That id must already
                 // be a key in StudentRecords, or the indexer throws KeyNotFoundException.
-                StudentRecords[handicappedByPoorAPIDesign].geocodingResult = geocodingResult;
+                StudentRecords[geocodingResult.GetRecordId].geocodingResult = geocodingResult;
             }
 
 
@@ -816,13 +815,13 @@ namespace ConsoleCensusizer
             // See performance metrics
             if (!(endTime == null) && !(startTime == null))
             {
-                TimeSpan? elaspedTime = endTime - startTime;
+                TimeSpan? elapsedTime = endTime - startTime;
 
                 // The elapsed time uses TimeSpan's default text; for example, ninety and a half
                 // seconds shows as 00:01:30.5000000.
-                var stoopidMs = $"STARTED processing at {startTime} {myTimeZone.DisplayName}\nFINISHED processing at {endTime} {myTimeZone.DisplayName}\nPROCESSING TIME:  {elaspedTime.ToString()}";
-                System.Console.WriteLine(stoopidMs);
-                message = message + stoopidMs + "\n";
+                var timingMessage = $"STARTED processing at {startTime} {myTimeZone.DisplayName}\nFINISHED processing at {endTime} {myTimeZone.DisplayName}\nPROCESSING TIME:  {elapsedTime.ToString()}";
+                System.Console.WriteLine(timingMessage);
+                message = message + timingMessage + "\n";
 
             }
             else
