@@ -12,14 +12,14 @@ namespace ConsoleCensusizer
     {
         public static string ReadFile(string pathToBatchFile)
         {
-            using (FileStream streamReader = File.Open(pathToBatchFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (FileStream fileStream = File.Open(pathToBatchFile, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                byte[] byteArray = new byte[streamReader.Length];
-                int maxLength = (int)streamReader.Length;
+                byte[] byteArray = new byte[fileStream.Length];
+                int maxLength = (int)fileStream.Length;
                 int collectedLength = 0;
                 while (maxLength > 0)
                 {
-                    int bytesRead = streamReader.Read(byteArray, collectedLength, maxLength);
+                    int bytesRead = fileStream.Read(byteArray, collectedLength, maxLength);
                     // A zero return means end of stream. Breaking here stops an endless loop if
                     // the file shrinks while it is being read.
                     if (bytesRead == 0) { break; }

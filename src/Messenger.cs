@@ -66,14 +66,12 @@ namespace ConsoleCensusizer
             string contentAsString = "";
             MultipartFormDataContent multipartFormDataContent = new MultipartFormDataContent();
 
-            StringContent benchmarkForBenchmarkContent = new StringContent(benchmark);
+            StringContent benchmarkContent = new StringContent(benchmark);
             StringContent vintageContent = new StringContent(vintage);
-            multipartFormDataContent.Add(benchmarkForBenchmarkContent, "benchmark");
+            multipartFormDataContent.Add(benchmarkContent, "benchmark");
             multipartFormDataContent.Add(vintageContent, "vintage");
 
-            string file = addressFilePath;
-
-            FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
+            FileStream fileStream = new FileStream(addressFilePath, FileMode.Open, FileAccess.Read);
             // The whole file is loaded into memory and sent as a single byte-array part.
             byte[] bytes = new byte[fileStream.Length];
             fileStream.Read(bytes, 0, bytes.Length);
