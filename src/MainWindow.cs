@@ -47,7 +47,7 @@ namespace ConsoleCensusizer
             TimeZoneInfo localTimeZone = TimeZoneInfo.Local;
             // The start line goes straight into MessageLog and not into logBuffer, so the first
             // AppendToMessageLog call rebuilds the text without it.
-            string valueString = string.Format($"Batch file started processing at {systemTime}, {localTimeZone.DisplayName}");
+            string valueString = $"Batch file started processing at {systemTime}, {localTimeZone.DisplayName}";
             TextBlock messageLogRef = this.FindControl<TextBlock>("MessageLog");
             messageLogRef.Text = valueString;
 
@@ -57,17 +57,13 @@ namespace ConsoleCensusizer
             ConfigurationFile.OverrideOutputDirOption(this.FindControl<TextBox>("OutputDirectoryPath").Text);
             ConfigurationFile.OverrideTempFileDelete(this.FindControl<RadioButton>("TempFileYes").IsChecked == true);
             ToggleStartProcessButton(false);
-            ProgressBar progressRef = this.FindControl<ProgressBar>("ProgressBatchFile");
 
             // Set before the callbacks are handed over, because UpdateProgressBar writes through
             // this field.
-            progressBar = progressRef;
+            progressBar = this.FindControl<ProgressBar>("ProgressBatchFile");
 
-            Action<double> UpdateBar = UpdateProgressBar;
-            Action<String> AppendToLog = AppendToMessageLog;
-            
             BatchFile launchProcessing = new BatchFile();
-            launchProcessing.BatchFileStart(inputPath.Text, UpdateBar, AppendToLog);
+            launchProcessing.BatchFileStart(inputPath.Text, UpdateProgressBar, AppendToMessageLog);
            
         }
 
