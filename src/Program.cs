@@ -44,7 +44,7 @@ namespace ConsoleCensusizer
             {
                 // The folder is created by the first crash, and later logs go into the same
                 // folder.
-                string tempFolderPath = Path.GetTempPath().ToString() + "TorreRix" + Path.DirectorySeparatorChar;
+                string tempFolderPath = Path.GetTempPath() + "TorreRix" + Path.DirectorySeparatorChar;
                 DirectoryInfo tempDirectoryInfo = new DirectoryInfo(tempFolderPath);
                 if (!tempDirectoryInfo.Exists)
                 {

@@ -59,7 +59,7 @@ namespace ConsoleCensusizer
                 // Same crash-log steps as Program.Main: the folder is created on first use, and
                 // the timestamped name keeps logs apart unless two crashes fall in the same
                 // second.
-                string tempFolderPath = Path.GetTempPath().ToString() + "TorreRix" + Path.DirectorySeparatorChar;
+                string tempFolderPath = Path.GetTempPath() + "TorreRix" + Path.DirectorySeparatorChar;
                 DirectoryInfo tempDirectoryInfo = new DirectoryInfo(tempFolderPath);
                 if (!tempDirectoryInfo.Exists)
                 {
