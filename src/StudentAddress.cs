@@ -120,8 +120,7 @@ namespace ConsoleCensusizer
                 // that, so a row too short for the Id records just the length error.
                 if (content.Length >= idStart + idLength)
                 {
-                    this.Id = this.ParseField(content, int.Parse(ConfigurationFile.FileFormatIn["Id"].StartPosition),
-                        int.Parse(ConfigurationFile.FileFormatIn["Id"].FieldLength), validateId, validateIdFailed, validateIdFailedCode);
+                    this.Id = this.ParseField(content, idStart, idLength, validateId, validateIdFailed, validateIdFailedCode);
                     int standardDemographicStringEnd = int.Parse(ConfigurationFile.FileFormatIn["StandardDemographicString"].StartPosition) +
                         int.Parse(ConfigurationFile.FileFormatIn["StandardDemographicString"].FieldLength);
                     if (content.Length >= standardDemographicStringEnd)
