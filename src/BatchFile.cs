@@ -300,28 +300,28 @@ namespace ConsoleCensusizer
 
                 // Columns follow the order of FileFormatOut.Values. An entry whose Name is not Id,
                 // StandardDemographicString or GeoId adds nothing to the row.
-                foreach (var inputFormatStructure in ConfigurationFile.FileFormatOut.Values)
+                foreach (var outputFormatStructure in ConfigurationFile.FileFormatOut.Values)
                 {
-                    switch (inputFormatStructure.Name)
+                    switch (outputFormatStructure.Name)
                     {
                         case "Id":
                             // FieldLength is stored as text, so int.Parse throws FormatException
                             // if the config holds a non-number. PadRight only pads: with length 6,
                             // Id 42 becomes 42 followed by four spaces, while a longer value is
                             // kept whole and shifts the later columns.
-                            var idFieldLength = int.Parse(inputFormatStructure.FieldLength);
+                            var idFieldLength = int.Parse(outputFormatStructure.FieldLength);
                             // Pad the RecordId Field to the configured length
                             outputString = outputString + currentStudentRecord.RecordId.PadRight(idFieldLength);
                             break;
 
                         case "StandardDemographicString":
-                            var standardDemographicFieldLength = int.Parse(inputFormatStructure.FieldLength);
+                            var standardDemographicFieldLength = int.Parse(outputFormatStructure.FieldLength);
                             // Pad the studentAddress StandardDemographicString to the configured length
                             outputString = outputString + currentStudentRecord.studentAddress.StandardDemographicString.PadRight(standardDemographicFieldLength);
                             break;
 
                         case "GeoId":
-                            var geoIdFieldLength = int.Parse(inputFormatStructure.FieldLength);
+                            var geoIdFieldLength = int.Parse(outputFormatStructure.FieldLength);
                             // Pad the GeoId string to the configured length; a record whose response
                             // could not be parsed has no result and gets blanks
                             outputString = outputString + (currentStudentRecord.geocodingResult?.GetGeographicId15 ?? string.Empty).PadRight(geoIdFieldLength);

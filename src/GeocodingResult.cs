@@ -81,8 +81,8 @@ namespace ConsoleCensusizer
             {
                 //if we have a match result, add them. Any other would add the match status as no match.
                 //a single match result wouldn't have any nested result.
-                JsonElement eachAddressMatch = addressMatches[0];
-                JsonElement geographies = eachAddressMatch.GetProperty("geographies");
+                JsonElement firstAddressMatch = addressMatches[0];
+                JsonElement geographies = firstAddressMatch.GetProperty("geographies");
                 // Indexes the "2020 Census Blocks" array and takes the GEOID of its first element,
                 // which GetGeographicId15 later returns unchanged.
                 JsonElement censusBlocks = geographies.GetProperty("2020 Census Blocks");

@@ -240,8 +240,8 @@ namespace ConsoleCensusizer
             DirectoryInfo outputDirectory;
             do
             {
-                string defaultOutputDirectory = "\nBy default, all output files will be written to the following directory:";
-                Console.WriteLine(defaultOutputDirectory);
+                string defaultOutputDirectoryNotice = "\nBy default, all output files will be written to the following directory:";
+                Console.WriteLine(defaultOutputDirectoryNotice);
                 Console.WriteLine(ConfigurationFile.OutputFileDirectory);
                 string promptForOverride = "\nTo accept this output directory, hit the ENTER key.  \n" +
                 "Alternatively, enter a different output directory here:";
@@ -283,7 +283,7 @@ namespace ConsoleCensusizer
                  }  else // neither scenario (DNE or is not directory) was true
                     {
                         Console.WriteLine("\nProvided path is NOT a directory.  Please try again.");
-                        Console.WriteLine(defaultOutputDirectory);
+                        Console.WriteLine(defaultOutputDirectoryNotice);
                         Console.WriteLine(ConfigurationFile.OutputFileDirectory);
                         Console.WriteLine(promptForOverride);
                         overrideSuccessful = false;
